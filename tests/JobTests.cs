@@ -10,51 +10,38 @@ using Xunit;
 namespace TestVoiceNET.Tests
 {
     /// <summary>
-    /// Each job driven as a user drives the window, with the stand-in server's side played
-    /// through LKDSMngProClass.Last and the microphone a tone in a temporary file.
+    /// Each job driven through the window, the server's side played through
+    /// LKDSMngProClass.Last and the microphone a tone in a temporary file.
     /// </summary>
     public class JobTests
     {
         private const string Listen = "Listen, press and release to speak";
-        private const string Speak = "Speak, press and release to listen";
         private const string Enable = "Enable voice communication";
 
-        private static readonly string s_Tone = MakeTone();
+        private static readonly string s_Tone = Path.GetTempFileName();
 
-        /// <summary>
-        /// Five seconds of a 440 Hz tone, 8 kHz 16-bit mono.
-        /// </summary>
-        private static string MakeTone()
+        static JobTests()
         {
-            string lPath = Path.GetTempFileName();
-            byte[] lData = new byte[5 * 16000];
-            for (int i = 0; i < lData.Length / 2; i++)
-            {
-                short lSample = (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 8000));
-                lData[2 * i] = (byte)lSample;
-                lData[2 * i + 1] = (byte)(lSample >> 8);
-            }
-            File.WriteAllBytes(lPath, lData);
-            return lPath;
+            // Five seconds of 440 Hz, 8 kHz 16-bit mono.
+            short[] lTone = Enumerable.Range(0, 40000).Select(i => (short)(8000 * Math.Sin(i * 2 * Math.PI * 440 / 8000))).ToArray();
+            byte[] lData = new byte[2 * lTone.Length];
+            System.Buffer.BlockCopy(lTone, 0, lData, 0, lData.Length);
+            File.WriteAllBytes(s_Tone, lData);
         }
 
         /// <summary>
         /// Makes and shows Form1 as Program.Main does.
         /// </summary>
-        internal static Form1 Open()
+        private static Form1 Open()
         {
             Environment.SetEnvironmentVariable("DIRECTSOUND_CAPTURE", s_Tone);
             Environment.SetEnvironmentVariable("DIRECTSOUND_PLAY", null);
             Form1 lForm = new Form1();
             lForm.Show();
-            Application.DoEvents();
             return lForm;
         }
 
-        internal static T Find<T>(Form1 aForm, string aName) where T : Control
-        {
-            return (T)aForm.Controls.Find(aName, true)[0];
-        }
+        private static T Find<T>(Form1 aForm, string aName) where T : Control => (T)aForm.Controls.Find(aName, true)[0];
 
         private static void Click(Form1 aForm, string aName)
         {
@@ -63,7 +50,7 @@ namespace TestVoiceNET.Tests
             else ((RadioButton)lControl).PerformClick();
         }
 
-        internal static void WaitFor(Func<bool> aDone)
+        private static void WaitFor(Func<bool> aDone)
         {
             Stopwatch lWatch = Stopwatch.StartNew();
             while (!aDone())
@@ -77,18 +64,14 @@ namespace TestVoiceNET.Tests
         /// <summary>
         /// The packets sent so far to LU aIndexLU.
         /// </summary>
-        internal static byte[][] Sent(uint aIndexLU = 12)
+        private static byte[][] Sent(uint aIndexLU = 12)
         {
-            LKDSMngProClass lServer = LKDSMngProClass.Last;
-            lock (lServer.Sent)
+            lock (LKDSMngProClass.Last.Sent)
             {
-                return lServer.Sent.Where(p => p.Item1 == aIndexLU).Select(p => p.Item2).ToArray();
+                return LKDSMngProClass.Last.Sent.Where(p => p.Item1 == aIndexLU).Select(p => p.Item2).ToArray();
             }
         }
 
-        /// <summary>
-        /// Types aIndexLU and presses Enable.
-        /// </summary>
         private static void Call(Form1 aForm, string aIndexLU = "12")
         {
             Find<TextBox>(aForm, "IndexLU").Text = aIndexLU;
@@ -96,14 +79,14 @@ namespace TestVoiceNET.Tests
         }
 
         /// <summary>
-        /// Swaps the direction and waits for aCount packets sent with direction byte aDirect.
+        /// Swaps the direction and waits for three packets sent with direction byte aDirect.
         /// </summary>
-        private static byte[][] Swap(Form1 aForm, byte aDirect, int aCount = 3)
+        private static byte[][] Swap(Form1 aForm, byte aDirect)
         {
             int lFrom = Sent().Length;
             Click(aForm, "DirectVoice");
             byte[][] lPacks = null;
-            WaitFor(() => (lPacks = Sent().Skip(lFrom).Where(p => p[96] == aDirect).ToArray()).Length >= aCount);
+            WaitFor(() => (lPacks = Sent().Skip(lFrom).Where(p => p[96] == aDirect).ToArray()).Length >= 3);
             return lPacks;
         }
 
@@ -145,13 +128,14 @@ namespace TestVoiceNET.Tests
             using (Form1 lForm = Open())
             {
                 Button lButton = Find<Button>(lForm, "button1");
-                foreach (var lCase in new[] { ("", "radioButton1", ""), ("65535", "radioButton1", ""), ("12", "radioButton3", "255") })
+                foreach (var lCase in new[] { ("", "radioButton1"), ("65535", "radioButton1"), ("12", "radioButton3") })
                 {
                     Click(lForm, lCase.Item2);
-                    Find<TextBox>(lForm, "AddrIntercom").Text = lCase.Item3;
+                    Find<TextBox>(lForm, "AddrIntercom").Text = "255";
                     bool lShown = false;
                     using (System.Windows.Forms.Timer lTimer = new System.Windows.Forms.Timer { Interval = 200 })
                     {
+                        // Closes the error box that the click opens.
                         lTimer.Tick += (s, e) =>
                         {
                             foreach (Form lBox in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Param").ToArray())
@@ -188,7 +172,7 @@ namespace TestVoiceNET.Tests
 
                 Guid lId = new G723Pack(125, Sent()[0]).GetGUID();
                 Assert.NotEqual(Guid.Empty, lId);
-                Assert.All(Sent().Take(Sent().Length - 1), p => Assert.Equal(lId, new G723Pack(125, p).GetGUID()));
+                Assert.All(Sent().Reverse().Skip(1), p => Assert.Equal(lId, new G723Pack(125, p).GetGUID()));
                 foreach (byte[] lPack in lPacks)
                 {
                     Assert.Equal(125, lPack.Length);
@@ -209,13 +193,13 @@ namespace TestVoiceNET.Tests
             using (Form1 lForm = Open())
             {
                 SoftCodec lCodec = new SoftCodec(lForm);
-                int[] lSteps = new int[10];
-                for (int i = 0; i < lSteps.Length; i++)
+                int[] lCounts = new int[10];
+                for (int i = 0; i < lCounts.Length; i++)
                 {
                     lCodec.Put(new WavPack());
-                    lSteps[i] = Sent(0).Length;
+                    lCounts[i] = Sent(0).Length;
                 }
-                Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 6, 7, 7, 8 }, lSteps);
+                Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 6, 7, 7, 8 }, lCounts);
                 Assert.All(Sent(0), p => Assert.Equal(new byte[] { 3, 3, 3, 3, 0x50 }, new[] { p[0], p[24], p[48], p[72], p[96] }));
             }
         }
@@ -228,7 +212,7 @@ namespace TestVoiceNET.Tests
                 Call(lForm);
                 Button lDirect = Find<Button>(lForm, "DirectVoice");
                 Swap(lForm, 0x5F);
-                Assert.Equal(Speak, lDirect.Text);
+                Assert.Equal("Speak, press and release to listen", lDirect.Text);
                 Swap(lForm, 0x50);
                 Assert.Equal(Listen, lDirect.Text);
                 Click(lForm, "button1");
@@ -248,10 +232,8 @@ namespace TestVoiceNET.Tests
                 WaitFor(() => new FileInfo(lPlay).Length == 1920);
                 Assert.Contains(File.ReadAllBytes(lPlay), b => b != 0);
 
-                lVoice[0] |= 0x03;
-                lVoice[24] |= 0x03;
-                lVoice[48] |= 0x03;
-                lVoice[72] |= 0x03;
+                // Type 11 frames play as silence.
+                for (int i = 0; i < 96; i += 24) lVoice[i] |= 0x03;
                 LKDSMngProClass.Last.DeliverVoice(12, lVoice);
                 WaitFor(() => new FileInfo(lPlay).Length == 3840);
                 Click(lForm, "button1");
@@ -283,20 +265,12 @@ namespace TestVoiceNET.Tests
         {
             using (Form1 lForm = Open())
             {
-                Action<uint, int, int, int, int> lDeliver = (aIndexLU, aCode, aByte8, aByte9, aByte11) =>
+                // LU index, code, byte 8, byte 9, byte 11: only LU 4 and LU 5 call.
+                foreach (int[] lCase in new[] { new[] { 2, 0x19, 0, 0, 0 }, new[] { 3, 0x1A, 0x20, 3, 0x10 }, new[] { 4, 0x1A, 0, 3, 0x10 }, new[] { 5, 0x19, 0, 0, 0x10 } })
                 {
-                    byte[] lMsg = new byte[12];
-                    lMsg[7] = (byte)aCode;
-                    lMsg[8] = (byte)aByte8;
-                    lMsg[9] = (byte)aByte9;
-                    lMsg[11] = (byte)aByte11;
-                    LKDSMngProClass.Last.DeliverMsg(aIndexLU, lMsg);
-                };
-                LKDSMngProClass.Last.DeliverMsg(1, new byte[] { 0, 0, 0, 0, 0, 0, 0, 0x19, 0, 0, 0 });
-                lDeliver(2, 0x19, 0, 0, 0x00);
-                lDeliver(3, 0x1A, 0x20, 0x03, 0x10);
-                lDeliver(4, 0x1A, 0, 0x03, 0x10);
-                lDeliver(5, 0x19, 0, 0, 0x10);
+                    LKDSMngProClass.Last.DeliverMsg((uint)lCase[0], new byte[] { 0, 0, 0, 0, 0, 0, 0, (byte)lCase[1], (byte)lCase[2], (byte)lCase[3], 0, (byte)lCase[4] });
+                    LKDSMngProClass.Last.DeliverMsg(1, new byte[] { 0, 0, 0, 0, 0, 0, 0, 0x19, 0, 0, 0 });
+                }
                 WaitFor(() => Log(lForm).Contains("5\n"));
                 Assert.Equal("Call from LU index: 4\nCall from LU index: 5\n", Log(lForm));
             }
