@@ -109,8 +109,7 @@ namespace Microsoft.DirectX.DirectSound
     public class CaptureBuffer : SoundBuffer
     {
         private readonly int m_Period;
-        private Thread m_Thread;
-        private ManualResetEvent m_Stopped = new ManualResetEvent(false);
+        private ManualResetEvent m_Stopped;
 
         public CaptureBuffer(CaptureBufferDescription aDesc, Capture aCapture)
         {
@@ -118,17 +117,19 @@ namespace Microsoft.DirectX.DirectSound
             m_Period = aDesc.BufferBytes * 1000 / aDesc.Format.AverageBytesPerSecond;
         }
 
+        /// <summary>
+        /// Each capture thread has its own stop event, so that a new Start never revives one
+        /// that is ending.
+        /// </summary>
         public void Start(bool aLooping)
         {
-            m_Stopped.Reset();
-            m_Thread = new Thread(Capturing) { IsBackground = true };
-            m_Thread.Start();
+            ManualResetEvent lStopped = m_Stopped = new ManualResetEvent(false);
+            new Thread(() => Capturing(lStopped)) { IsBackground = true }.Start();
         }
 
         public void Stop()
         {
-            m_Stopped.Set();
-            m_Thread?.Join();
+            m_Stopped?.Set();
         }
 
         /// <summary>
@@ -147,12 +148,12 @@ namespace Microsoft.DirectX.DirectSound
         /// <summary>
         /// Once a buffer's time, fills it from DIRECTSOUND_CAPTURE and signals the notify events.
         /// </summary>
-        private void Capturing()
+        private void Capturing(ManualResetEvent aStopped)
         {
             string lPath = Environment.GetEnvironmentVariable("DIRECTSOUND_CAPTURE");
             using (Stream lFile = string.IsNullOrEmpty(lPath) ? Stream.Null : File.OpenRead(lPath))
             {
-                while (!m_Stopped.WaitOne(m_Period))
+                while (!aStopped.WaitOne(m_Period))
                 {
                     lock (m_Data)
                     {
