@@ -29,7 +29,7 @@ namespace TestVoiceNET.Tests
         }
 
         [Fact]
-        public void WavPackQueueGivesPacksInOrderAndReadWaits()
+        public async Task WavPackQueueGivesPacksInOrderAndReadWaits()
         {
             WavPackQueue lQueue = new WavPackQueue();
             lQueue.Put(new WavPack(1, new short[] { 1 }));
@@ -40,10 +40,10 @@ namespace TestVoiceNET.Tests
             Assert.Equal(2, lPack.Len);
 
             Task<WavPack> lRead = Task.Run(() => { lQueue.Read(out WavPack lNext); return lNext; });
-            Assert.False(lRead.Wait(200));
+            Assert.NotSame(lRead, await Task.WhenAny(lRead, Task.Delay(200)));
             lQueue.Put(new WavPack(3, new short[] { 3, 3, 3 }));
-            Assert.True(lRead.Wait(5000));
-            Assert.Equal(3, lRead.Result.Len);
+            Assert.Same(lRead, await Task.WhenAny(lRead, Task.Delay(5000)));
+            Assert.Equal(3, (await lRead).Len);
         }
     }
 }
