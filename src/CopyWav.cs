@@ -14,8 +14,8 @@ namespace TestVoiceNET
         public const int SAMPLE_RATE = 8000;
         public const int SAMPLE_BIT = 16;
         /// <summary>
-        /// One block is 960 samples, or 1920 bytes, which is 120 ms at 8 kHz. Both DirectSound
-        /// buffers hold exactly one block.
+        /// One block is 960 samples, or 1920 bytes, which is 120 ms at 8 kHz. The play buffer
+        /// holds one block, the capture buffer two.
         /// </summary>
         public const int LenWavByte = 1920;
         public const int LenWav = 960;
@@ -69,7 +69,7 @@ namespace TestVoiceNET
 
             m_capture = new Capture();
             m_captureBuffDesc = new CaptureBufferDescription();
-            m_captureBuffDesc.BufferBytes = LenWavByte;
+            m_captureBuffDesc.BufferBytes = 2 * LenWavByte;
             m_captureBuffDesc.Format = m_waveFormat;
             m_captureBuffDesc.WaveMapped = true;
             m_captureBuffDesc.ControlEffects = false;
@@ -84,12 +84,15 @@ namespace TestVoiceNET
             m_notifyPlay.SetNotificationPositions(m_positionNotifyPlay, 1);
 
             m_EventRec = new AutoResetEvent(false);
-            m_positionNotifyRec = new BufferPositionNotify[1];
-            // This fires when capture passes the last byte, so once per complete 960-sample block.
-            m_positionNotifyRec[0].Offset = m_captureBuffDesc.BufferBytes - 1;
+            m_positionNotifyRec = new BufferPositionNotify[2];
+            // These fire when capture passes the last byte of each half, so once per complete
+            // 960-sample block.
+            m_positionNotifyRec[0].Offset = LenWavByte - 1;
             m_positionNotifyRec[0].EventNotifyHandle = m_EventRec.SafeWaitHandle.DangerousGetHandle();
+            m_positionNotifyRec[1].Offset = m_captureBuffDesc.BufferBytes - 1;
+            m_positionNotifyRec[1].EventNotifyHandle = m_EventRec.SafeWaitHandle.DangerousGetHandle();
             m_notifyRec = new Notify(m_recordBuff);
-            m_notifyRec.SetNotificationPositions(m_positionNotifyRec, 1);
+            m_notifyRec.SetNotificationPositions(m_positionNotifyRec, 2);
 
         }
 
@@ -99,10 +102,11 @@ namespace TestVoiceNET
             // once.
             m_bOpen = true;
 
-            m_threadRec = new Thread(this.Recording);
+            // Background threads, so that closing the window mid-call still ends the process.
+            m_threadRec = new Thread(this.Recording) { IsBackground = true };
             m_threadRec.Start();
 
-            m_threadPlay = new Thread(this.Playing);
+            m_threadPlay = new Thread(this.Playing) { IsBackground = true };
             m_threadPlay.Start();
         }
 
@@ -143,7 +147,10 @@ namespace TestVoiceNET
             {
                 m_EventRec.WaitOne(-1, true);
 
-                var rr = (short[])m_recordBuff.Read(0, typeof(short), LockFlag.None, LenWav);
+                // The half that capture has left is read while capture fills the other one.
+                int lCapturePos, lReadPos;
+                m_recordBuff.GetCurrentPosition(out lCapturePos, out lReadPos);
+                var rr = (short[])m_recordBuff.Read(lReadPos < LenWavByte ? LenWavByte : 0, typeof(short), LockFlag.None, LenWav);
 
                 // Put runs on the recording thread, once per 120 ms block.
                 Put(new WavPack(rr.Length, rr));

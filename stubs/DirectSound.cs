@@ -63,12 +63,13 @@ namespace Microsoft.DirectX.DirectSound
     }
 
     /// <summary>
-    /// The bytes of a sound buffer and the events that Notify gives it.
+    /// The bytes of a sound buffer, and the events that Notify gives it with their offsets.
     /// </summary>
     public abstract class SoundBuffer
     {
         protected byte[] m_Data;
         internal EventWaitHandle[] m_Events = new EventWaitHandle[0];
+        internal int[] m_Offsets = new int[0];
 
         protected void Signal()
         {
@@ -108,13 +109,14 @@ namespace Microsoft.DirectX.DirectSound
 
     public class CaptureBuffer : SoundBuffer
     {
-        private readonly int m_Period;
+        private readonly int m_BytesPerSecond;
         private ManualResetEvent m_Stopped;
+        private int m_Pos;
 
         public CaptureBuffer(CaptureBufferDescription aDesc, Capture aCapture)
         {
             m_Data = new byte[aDesc.BufferBytes];
-            m_Period = aDesc.BufferBytes * 1000 / aDesc.Format.AverageBytesPerSecond;
+            m_BytesPerSecond = aDesc.Format.AverageBytesPerSecond;
         }
 
         /// <summary>
@@ -133,6 +135,17 @@ namespace Microsoft.DirectX.DirectSound
         }
 
         /// <summary>
+        /// Both are the byte up to which the buffer has been filled.
+        /// </summary>
+        public void GetCurrentPosition(out int aCapturePosition, out int aReadPosition)
+        {
+            lock (m_Data)
+            {
+                aCapturePosition = aReadPosition = m_Pos;
+            }
+        }
+
+        /// <summary>
         /// Returns aCount values of aType from byte aOffset of the buffer.
         /// </summary>
         public Array Read(int aOffset, Type aType, LockFlag aFlags, int aCount)
@@ -146,21 +159,27 @@ namespace Microsoft.DirectX.DirectSound
         }
 
         /// <summary>
-        /// Once a buffer's time, fills it from DIRECTSOUND_CAPTURE and signals the notify events.
+        /// In real time, fills the buffer round and round from DIRECTSOUND_CAPTURE, up to each
+        /// notify position in turn, and signals that position's event.
         /// </summary>
         private void Capturing(ManualResetEvent aStopped)
         {
             string lPath = Environment.GetEnvironmentVariable("DIRECTSOUND_CAPTURE");
             using (Stream lFile = string.IsNullOrEmpty(lPath) ? Stream.Null : File.OpenRead(lPath))
             {
-                while (!aStopped.WaitOne(m_Period))
+                int lPos = m_Pos = 0;
+                while (true)
                 {
+                    int lEnd = m_Data.Length;
+                    foreach (int lOffset in m_Offsets) if (lOffset >= lPos) lEnd = Math.Min(lEnd, lOffset + 1);
+                    if (aStopped.WaitOne((lEnd - lPos) * 1000 / m_BytesPerSecond)) return;
                     lock (m_Data)
                     {
-                        int lRead = lFile.Read(m_Data, 0, m_Data.Length);
-                        Array.Clear(m_Data, lRead, m_Data.Length - lRead);
+                        int lRead = lFile.Read(m_Data, lPos, lEnd - lPos);
+                        Array.Clear(m_Data, lPos + lRead, lEnd - lPos - lRead);
+                        lPos = m_Pos = lEnd % m_Data.Length;
                     }
-                    Signal();
+                    for (int i = 0; i < m_Offsets.Length; i++) if (m_Offsets[i] == lEnd - 1) m_Events[i].Set();
                 }
             }
         }
@@ -186,12 +205,15 @@ namespace Microsoft.DirectX.DirectSound
         public void SetNotificationPositions(BufferPositionNotify[] aPositions, int aCount)
         {
             EventWaitHandle[] lEvents = new EventWaitHandle[aCount];
+            int[] lOffsets = new int[aCount];
             for (int i = 0; i < aCount; i++)
             {
                 lEvents[i] = new EventWaitHandle(false, EventResetMode.AutoReset);
                 lEvents[i].SafeWaitHandle = new SafeWaitHandle(aPositions[i].EventNotifyHandle, false);
+                lOffsets[i] = aPositions[i].Offset;
             }
             m_Buffer.m_Events = lEvents;
+            m_Buffer.m_Offsets = lOffsets;
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LKDSProLib;
@@ -283,6 +284,12 @@ namespace TestVoiceNET.Tests
             {
                 Call(lForm);
                 Swap(lForm, 0x5F);
+                // Closing the window mid-call must still let the process end.
+                object lCodec = typeof(Form1).GetField("m_SoftCodec", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lForm);
+                foreach (string lName in new[] { "m_threadRec", "m_threadPlay" })
+                {
+                    Assert.True(((Thread)typeof(CopyWav).GetField(lName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lCodec)).IsBackground);
+                }
                 Click(lForm, "button1");
                 byte[][] lPacks = Sent();
                 WaitFor(() => Find<Button>(lForm, "button1").Text == Enable && !Find<Button>(lForm, "DirectVoice").Enabled);
