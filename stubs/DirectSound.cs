@@ -71,9 +71,12 @@ namespace Microsoft.DirectX.DirectSound
         internal EventWaitHandle[] m_Events = new EventWaitHandle[0];
         internal int[] m_Offsets = new int[0];
 
-        protected void Signal()
+        /// <summary>
+        /// Signals the events of the offsets from aFrom up to, not including, aTo.
+        /// </summary>
+        protected void Signal(int aFrom, int aTo)
         {
-            foreach (EventWaitHandle lEvent in m_Events) lEvent.Set();
+            for (int i = 0; i < m_Events.Length; i++) if (m_Offsets[i] >= aFrom && m_Offsets[i] < aTo) m_Events[i].Set();
         }
     }
 
@@ -103,7 +106,7 @@ namespace Microsoft.DirectX.DirectSound
                     lFile.Write(m_Data, 0, m_Data.Length);
                 }
             }
-            Signal();
+            Signal(0, m_Data.Length);
         }
     }
 
@@ -179,7 +182,7 @@ namespace Microsoft.DirectX.DirectSound
                         Array.Clear(m_Data, lPos + lRead, lEnd - lPos - lRead);
                         lPos = m_Pos = lEnd % m_Data.Length;
                     }
-                    for (int i = 0; i < m_Offsets.Length; i++) if (m_Offsets[i] == lEnd - 1) m_Events[i].Set();
+                    Signal(lEnd - 1, lEnd);
                 }
             }
         }
