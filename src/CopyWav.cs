@@ -145,15 +145,15 @@ namespace TestVoiceNET
             m_recordBuff.Start(true);
             while (true)
             {
-                m_EventRec.WaitOne(-1, true);
+                m_EventRec.WaitOne(Timeout.Infinite, true);
 
                 // The half that capture has left is read while capture fills the other one.
                 int lCapturePos, lReadPos;
                 m_recordBuff.GetCurrentPosition(out lCapturePos, out lReadPos);
-                var rr = (short[])m_recordBuff.Read(lReadPos < LenWavByte ? LenWavByte : 0, typeof(short), LockFlag.None, LenWav);
+                var lSamples = (short[])m_recordBuff.Read(lReadPos < LenWavByte ? LenWavByte : 0, typeof(short), LockFlag.None, LenWav);
 
                 // Put runs on the recording thread, once per 120 ms block.
-                Put(new WavPack(rr.Length, rr));
+                Put(new WavPack(lSamples.Length, lSamples));
             }
         }
 
