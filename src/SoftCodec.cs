@@ -162,7 +162,7 @@ namespace TestVoiceNET
         public override unsafe void Put(WavPack aPack)
         {
             byte[] lVoice = new byte[G723_SIZE + 1];
-            Int16[] lPCM = new Int16[1920 / 2];
+            Int16[] lPCM = new Int16[WAV_SIZE];
 
             if (m_Direct == sdToDisp)
             {
@@ -174,7 +174,7 @@ namespace TestVoiceNET
             }
             else
             {
-                Array.Copy(aPack.Data, lPCM, 1920 / 2);
+                Array.Copy(aPack.Data, lPCM, WAV_SIZE);
                 for (int i = 0; i < G723_FRAME; i++)
                 {
                     // The arrays are pinned so the native coder writes into managed memory. The
