@@ -14,12 +14,12 @@ namespace TestVoiceNET
             m_Direct = sdToDisp;
 
             // The silence played in place of a frame that is not decoded.
-            s_NulWAV = new byte[WAV_FRAME_SIZE];
+            m_NulWAV = new byte[WAV_FRAME_SIZE];
 
             // Sent while listening: four untransmitted frames (type 11) and the direction byte.
-            NulOutG723 = new byte[G723_SIZE + 1];
-            for (int i = 0; i < G723_FRAME; i++) NulOutG723[G723_FRAME_SIZE * i] = 0x03;
-            NulOutG723[G723_SIZE] = sdToDisp;
+            m_NulOutG723 = new byte[G723_SIZE + 1];
+            for (int i = 0; i < G723_FRAME; i++) m_NulOutG723[G723_FRAME_SIZE * i] = 0x03;
+            m_NulOutG723[G723_SIZE] = sdToDisp;
 
             m_LKDSPro = new LKDSMngProClass();
             m_LKDSPro.ReceiveVoice += LKDSPro_ReceiveVoice;

@@ -170,7 +170,7 @@ namespace TestVoiceNET
                 // While listening, the first five packets all go out, then only even counts do: 6
                 // is sent, 7 dropped, 8 sent.
                 if ((m_CountNulOut > 5) && ((m_CountNulOut % 2) != 0)) return;
-                Array.Copy(NulOutG723, lVoice, lVoice.Length);
+                Array.Copy(m_NulOutG723, lVoice, lVoice.Length);
             }
             else
             {
@@ -194,11 +194,11 @@ namespace TestVoiceNET
             OutVoice(lVoice);
         }
 
-        public void OutVoice(byte[] g723_buffer)
+        public void OutVoice(byte[] aVoice)
         {
             G723Pack lPackG723 = new G723Pack();
             lPackG723.SetTyp(G723Pack.typPack.tpMaster);
-            lPackG723.SetVoice(g723_buffer);
+            lPackG723.SetVoice(aVoice);
             lPackG723.SetDestPoint(m_Point);
             lPackG723.SetGUID(m_Id);
 
@@ -226,7 +226,7 @@ namespace TestVoiceNET
             for (int i = 0; i < G723_FRAME; i++)
             {
                 // In G.723.1 the low two bits of a frame's first byte give its type. Only type 00,
-                // the 24-byte 6.3 kbit/s frame, is decoded. Other frames are filled from s_NulWAV.
+                // the 24-byte 6.3 kbit/s frame, is decoded. Other frames are filled from m_NulWAV.
                 if ((aVoice[G723_FRAME_SIZE * i] & 0x03) == 0)
                 {
                     fixed (Int16* pPCM = &lPCM[WAV_FRAME_SIZE * i])
@@ -240,7 +240,7 @@ namespace TestVoiceNET
                 }
                 else
                 {
-                    Array.Copy(s_NulWAV, 0, lPCM, WAV_FRAME_SIZE * i, WAV_FRAME_SIZE);
+                    Array.Copy(m_NulWAV, 0, lPCM, WAV_FRAME_SIZE * i, WAV_FRAME_SIZE);
                 }
             }
             m_OutQueue.Put(new WavPack(lPCM.Length, lPCM));
@@ -258,11 +258,11 @@ namespace TestVoiceNET
         /// <summary>
         /// This needs at least 240 entries, and each is widened to Int16.
         /// </summary>
-        private readonly byte[] s_NulWAV;
+        private readonly byte[] m_NulWAV;
 
         /// <summary>
         /// This needs at least 97 bytes.
         /// </summary>
-        private readonly byte[] NulOutG723;
+        private readonly byte[] m_NulOutG723;
     }
 }
